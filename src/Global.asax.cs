@@ -7,7 +7,6 @@ using System.Web.Routing;
 using Endev.Base;
 using Endev.Data.DataContexts;
 using Endev.Dynamics;
-using Endev.Web.DataControls;
 using Endev.Web.Routing;
 
 namespace ElbeVel.Web

@@ -11,6 +11,7 @@ using Endev.Imaging;
 using Flow.WebPortal.Core;
 using Flow.WebPortal.Entities;
 using ElbeVel.Web.Extensions;
+using ControllerBase = ElbeVel.Web.Extensions.ControllerBase;
 using ElbeVel.Web.Extensions.UI;
 using ElbeVel.Web.Views.Shared;
 

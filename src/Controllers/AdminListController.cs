@@ -3,21 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Flow.WebPortal.Business;
 using Flow.WebPortal.Core;
 using Flow.WebPortal.Entities;
 using Flow.WebPortal.Queries;
 using ElbeVel.Web.Extensions;
 using ElbeVel.Web.Extensions.UI;
-using ElbeVel.Web.Models;
-using Fentevan.Data;
-using Fentevan.Web.Routing;
-using Fentevan.Core;
+using Endev.Data;
+using Endev.Web.Routing;
 
 namespace ElbeVel.Web.Controllers
 {
-    using Views.AdminList;
-
     /// <summary>
     /// Edits the durations, locations and categories lists. GET actions send the list in serialized
     /// form to the shared "List" view, and POST actions apply the edited list.

@@ -7,7 +7,7 @@ using Flow.WebPortal.Queries;
 using ElbeVel.Web.Extensions;
 using ElbeVel.Web.Views.AdminLogin;
 using ElbeVel.Web.Extensions.UI;
-using Fentevan.Web.Routing;
+using Endev.Web.Routing;
 
 namespace ElbeVel.Web.Controllers
 {

@@ -1,5 +1,6 @@
 using System.Net.Mail;
 using ElbeVel.Web.Extensions;
+using ControllerBase = ElbeVel.Web.Extensions.ControllerBase;
 using ElbeVel.Web.Extensions.UI;
 using ElbeVel.Web.Views.Cms;
 using System.Configuration;
@@ -9,10 +10,7 @@ using System.Web.Mvc;
 using System.Web.UI;
 using Flow.WebPortal.Core;
 using Flow.WebPortal.Entities;
-using Fentevan.Web.Controls;
-using Fentevan.Web.Extensions;
-using Fentevan.Web.Routing;
-using ElbeVel.Web.Models;
+using Endev.Web.Routing;
 using System.Text;
 
 namespace ElbeVel.Web.Controllers

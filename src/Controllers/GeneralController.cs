@@ -13,6 +13,7 @@ using Flow.WebPortal.Core;
 using Flow.WebPortal.Entities;
 using Flow.WebPortal.Queries;
 using ElbeVel.Web.Extensions;
+using ControllerBase = ElbeVel.Web.Extensions.ControllerBase;
 using ElbeVel.Web.Views.General;
 
 namespace ElbeVel.Web.Controllers
