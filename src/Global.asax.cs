@@ -93,6 +93,7 @@ namespace ElbeVel.Web
             PagesPartialCacheVary = DateTime.Now.ToString();
             // The "Pages" entry never expires and is never evicted, and it records the time of the
             // last reset.
+            HttpContext.Current.Cache.Remove("Pages");
             HttpContext.Current.Cache.Insert("Pages", DateTime.Now, null, DateTime.MaxValue, 
                 TimeSpan.Zero, System.Web.Caching.CacheItemPriority.NotRemovable, null);
         }
