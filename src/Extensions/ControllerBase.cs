@@ -96,12 +96,12 @@ namespace ElbeVel.Web.Extensions
 
         protected static object Serialize(NamedValue[] data)
         {
-            return Json.Serialize(data);
+            return Endev.Web.Json.Serialize(data);
         }
 
         protected static NamedValue[] Deserialize(string serialized)
         {
-            return Json.Deserialize<NamedValue[]>(serialized);
+            return Endev.Web.Json.Deserialize<NamedValue[]>(serialized);
         }
 
         /// <summary>
