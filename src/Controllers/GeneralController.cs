@@ -50,7 +50,7 @@ namespace ElbeVel.Web.Controllers
 
 			string leftPart = base.Request.Url.GetLeftPart(UriPartial.Authority);
 			DateTime t = Database.CmsSnippets.OrderByDescending(d => d.TimeModified).Select(d => d.TimeModified).First();
-			DateTime t2 = Database.Tours.OrderByDescending(d => d.TimeModified).Select(d => d.TimeModified).First();
+			DateTime t2 = Database.Tours.OrderByDescending(d => d.TimeModified).Select(d => d.TimeModified).FirstOrDefault();
 			list.Add(CreateEntry(base.Url.Action("Home", "Cms"), (t > t2) ? t : t2, leftPart, 0.8));
 			list.AddRange(
 				from tour in Database.Tours.AsEnumerable()
@@ -58,10 +58,10 @@ namespace ElbeVel.Web.Controllers
 			);
 			list.AddRange(
 				from c in Database.CmsPages.Where(c => !c.IsSpecial).AsEnumerable()
-				select CreateEntry(base.Url.Action("CmsPage", "Cms", new { name = c.UrlName }), c.TimeModified, leftPart, 0.6)
+				select CreateEntry(base.Url.Action("CmsPage", "Cms", new { key = c.UrlName }), c.TimeModified, leftPart, 0.6)
 			);
-			list.Add(CreateEntry(base.Url.Action("ContactUs", "Cms"), Database.CmsPages.Single(c => c.UrlName == "contact-us").TimeModified, leftPart, 0.3));
-			list.Add(CreateEntry(base.Url.Action("AgentContactUs", "Cms"), Database.CmsPages.Single(c => c.UrlName == "agents").TimeModified, leftPart, 0.2));
+			list.Add(CreateEntry(base.Url.Action("ContactUs", "Contact"), Database.CmsPages.Single(c => c.UrlName == "contact-us").TimeModified, leftPart, 0.3));
+			list.Add(CreateEntry(base.Url.Action("AgentContactUs", "Contact"), Database.CmsPages.Single(c => c.UrlName == "agents").TimeModified, leftPart, 0.2));
 			googleSiteMap.Entries = list.ToArray<GoogleSiteMapEntry>();
 			base.Response.Clear();
 			base.Response.ContentType = "text/xml";
@@ -216,19 +216,19 @@ namespace ElbeVel.Web.Controllers
 			}
 			List<NavItem> children = item.Children;
 			string url = helper.Action("CmsPage", "Cms", new {
-				name = cmsPage.UrlName
+				key = cmsPage.UrlName
 			});
 			string leftPart2 = leftPart;
 			string sectionName2 = sectionName;
 			IOrderedQueryable<CmsPage> pages = CmsPageCache;
-			children.Add(CreateEntry(url, leftPart2, sectionName2, CreateEntries(pages.Where(c => c.CmsSection.InternalName == sectionName).Skip(1), helper, leftPart)));
+			children.Add(CreateEntry(url, leftPart2, sectionName2, CreateEntries(pages.Where(c => c.CmsSection.InternalName == sectionName).AsEnumerable().Skip(1), helper, leftPart)));
 		}
 
 		private static IEnumerable<NavItem> CreateEntries(IEnumerable<CmsPage> childItems, UrlHelper helper, string leftPart)
 		{
 			return from c in childItems
 			select CreateEntry(helper.Action("CmsPage", "Cms", new {
-				name = c.UrlName
+				key = c.UrlName
 			}), leftPart, c.Title, null);
 		}
 		private static NavItem CreateEntry(string url, string authority, string title, IEnumerable<NavItem> childItems = null)
