@@ -64,7 +64,7 @@ namespace ElbeVel.Web.Controllers
 
 			ViewBag.ShowFacebook = true;
 
-			return View("SearchResults", new SearchResults(searchResults, departure, duration, destination));
+			return View("SearchResults", new SearchResults(searchResults, departure, destination, duration));
 		}
 
 		private void SetSearchPageMetaData()
