@@ -100,7 +100,7 @@ namespace ElbeVel.Web.Controllers
 			string path = ImageService.GetPath(imageSetKey, mode2, id);
 			FileInfo fileInfo = new FileInfo(path);
 			DateTime lastWriteTime = fileInfo.LastWriteTime;
-			DateTime timeLoaded = lastWriteTime.AddMilliseconds(fileInfo.LastWriteTime.Millisecond * -1);
+			DateTime timeLoaded = lastWriteTime.AddTicks(lastWriteTime.Ticks % TimeSpan.TicksPerSecond * -1);
 			if (base.Request.Headers["If-Modified-Since"] != null || base.Request.Headers["Etag"] != null)
 			{
 				try
