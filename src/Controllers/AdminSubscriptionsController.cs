@@ -38,9 +38,9 @@ namespace ElbeVel.Web.Controllers
             // Subscriptions-05032012.csv.
             Response.AddHeader("content-disposition", string.Format("attachment; filename=Subscriptions-{0}.csv", System.DateTime.Now.ToString("ddMMyyyy")));
             sw.WriteCsv(Response.Output);
-            // Response.End stops the request after the CSV is written, so the null return never
-            // renders a view.
-            Response.End();
+            // CompleteRequest ends the request after the CSV is written, so the null return never
+            // renders a view (on Mono, Response.End's thread abort reaches the error module).
+            HttpContext.ApplicationInstance.CompleteRequest();
 			return null;
 		}
 
