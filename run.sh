@@ -44,6 +44,7 @@ http {
 		listen 127.0.0.1:$PORT;
 		root $WEBROOT;
 		location /node_modules/ { }
+		location ~* ^/(app_data|bin|obj)(/|\$) { return 404; }
 		location / {
 			fastcgi_pass 127.0.0.1:$FCGI_PORT;
 			include /etc/nginx/fastcgi_params;

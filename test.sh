@@ -42,14 +42,14 @@ mono "$NUGET/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/El
 	-noshadow "$@" | tee "$T/xunit.log"
 XRC=${PIPESTATUS[0]}
 set -e
-summary=$(grep -E 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+' "$T/xunit.log" | tail -1)
+summary=$(grep -E '  Total: [0-9]+' "$T/xunit.log" | tail -1)
 if [ -z "$summary" ]; then
 	echo "No xunit summary (exit code $XRC)" >&2
 	exit 1
 fi
-num() { echo "$summary" | sed -E "s/.*$1: ([0-9]+).*/\1/"; }
+num() { echo "$summary" | grep -oE "$1: [0-9]+" | grep -oE '[0-9]+' || echo 0; }
 failed=$(( $(num Failed) + $(num Errors) ))
 passed=$(( $(num Total) - $(num Failed) - $(num Skipped) ))
 echo "$passed passed, $failed failed"
-[ $failed -eq 0 ] && [ $XRC -eq 0 ] && RC=0
+[ $failed -eq 0 ] && [ $passed -gt 0 ] && [ $XRC -eq 0 ] && RC=0
 exit $RC
