@@ -117,7 +117,7 @@ namespace ElbeVel.Web.Controllers
             {
                 // Clean up after the last image.
                 ImageService.DeleteImage(imageSetKey, oldID);
-                data.Images.Clear();
+                foreach (var old in data.Images.Where(i => i.ImageKey == imageSetKey).ToArray()) Database.Store.Context.DeleteObject(old);
             }
 
             var image = file;
