@@ -8,7 +8,7 @@ RUN_DIR=${RUN_DIR:-$PWD/run}
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9000}
 SMTP_PORT=${SMTP_PORT:-2525}
-mkdir -p "$RUN_DIR/tmp" "$RUN_DIR/nginx" "$RUN_DIR/mail"
+mkdir -p "$RUN_DIR/tmp" "$RUN_DIR/nginx"
 RUN_DIR=$(realpath "$RUN_DIR")
 export TMPDIR=$RUN_DIR/tmp XDG_CONFIG_HOME=$RUN_DIR
 
@@ -48,6 +48,7 @@ http {
 		location / {
 			fastcgi_pass 127.0.0.1:$FCGI_PORT;
 			include /etc/nginx/fastcgi_params;
+			fastcgi_param HTTP_HOST \$host:\$server_port;
 			fastcgi_param PATH_INFO "";
 			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
 		}
