@@ -2,7 +2,6 @@
 """Local SMTP stand-in for the mail server: STARTTLS required, every message lands in a Maildir.
 Usage: smtp.py MAILDIR PORT CERT KEY"""
 import os
-import os
 import signal
 import ssl
 import sys
@@ -13,8 +12,6 @@ from aiosmtpd.handlers import Mailbox
 
 maildir, port, cert, key = sys.argv[1], int(sys.argv[2]), sys.argv[3], sys.argv[4]
 for sub in ("tmp", "new", "cur"):  # Maildir() makes these only when maildir itself is new
-    os.makedirs(os.path.join(maildir, sub), exist_ok=True)
-for sub in ("tmp", "new", "cur"):
     os.makedirs(os.path.join(maildir, sub), exist_ok=True)
 ctx = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
 ctx.set_ciphers("DEFAULT:@SECLEVEL=0")  # Mono's TLS fails on the default level
