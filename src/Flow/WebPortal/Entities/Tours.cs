@@ -159,6 +159,12 @@ namespace Flow.WebPortal.Entities
 				context.DeleteObject(link);
 			Locations.Clear();
 			RelatedTours.Clear();
+			// SQLite's foreign keys are off (the provider ignores "Foreign Keys=True"), so links from other rows go here.
+			var id = ID;
+			foreach (var other in Database.Tours.Where(t => t.RelatedTours.Any(r => r.ID == id)).ToArray())
+				other.RelatedTours.Remove(this);
+			foreach (var item in Database.BasketItems.Where(b => b.TourID == id).ToArray())
+				context.DeleteObject(item);
 			context.DeleteObject(TourInfo);
 			context.DeleteObject(TourMapInfo);
 			context.DeleteObject(this);
