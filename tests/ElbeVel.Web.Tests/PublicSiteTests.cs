@@ -175,7 +175,21 @@ namespace ElbeVel.Web.Tests
 				var location = site.Get("/unsubscribe?id=" + Guid.NewGuid()).Headers.Location.ToString();
 				var reference = location.Substring(location.IndexOf("Reference=") + 10);
 				Assert.Contains("Reference: " + reference, site.Text(location));
+				var log = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("SITE_DB")), "Logs", "site.log");
+				Assert.Contains("(ref #" + reference + ")", File.ReadAllText(log));
 			}
+		}
+
+		[Fact]
+		public void Cache_clear_rebuilds_the_cached_navigation()
+		{
+			var tag = Data.Tag();
+			Text("/home");
+			Page("n" + tag, (Guid)Db.Scalar("SELECT ID FROM CmsSections WHERE InternalName = 'About Us'"), 5);
+			using (var site = new Site(false))
+				for (var i = 0; i < 2; i++)
+					Assert.Equal(HttpStatusCode.OK, site.Get("/cache/clear").StatusCode);
+			Assert.Contains("/content/n" + tag + "\"", Text("/home"));
 		}
 	}
 }
