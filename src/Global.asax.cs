@@ -90,7 +90,7 @@ namespace ElbeVel.Web
         /// </summary>
         public static void SetCacheKey()
         {
-            PagesPartialCacheVary = DateTime.Now.ToString();
+            PagesPartialCacheVary = DateTime.Now.Ticks.ToString();
             // The "Pages" entry never expires and is never evicted, and it records the time of the
             // last reset.
             HttpContext.Current.Cache.Remove("Pages");
