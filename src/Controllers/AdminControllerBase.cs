@@ -111,13 +111,14 @@ namespace ElbeVel.Web.Controllers
             if (Request.Files.Count <= 0 || file == null || file.ContentLength == 0)
                 return;
 
-            // Deletes stored image files for the old ID before the gallery is cleared, so the
-            // replaced header image leaves no files behind.
+            // Deletes stored image files for the old ID before the gallery's images of this set are
+            // removed, so the replaced header image leaves no files behind.
             if (deleteFirst && oldID.HasValue)
             {
                 // Clean up after the last image.
                 ImageService.DeleteImage(imageSetKey, oldID);
-                foreach (var old in data.Images.Where(i => i.ImageKey == imageSetKey).ToArray()) Database.Store.Context.DeleteObject(old);
+                foreach (var old in data.Images.Where(i => i.ImageKey == imageSetKey).ToArray())
+                    Database.Store.Context.DeleteObject(old);
             }
 
             var image = file;
