@@ -48,21 +48,15 @@ namespace ElbeVel.Web.Tests
 		public void Created_page_with_a_file_and_a_hero_image_is_served()
 		{
 			var tag = Data.Tag();
-			var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEUlEQVR42mM4oaGBFTEMLQkAgl1GARdiiXUAAAAASUVORK5CYII=");
-			var form = new MultipartFormDataContent();
-			form.Add(new StringContent("Page " + tag), "Title");
-			form.Add(new StringContent("<p>Body " + tag + "</p>"), "Body");
-			form.Add(new StringContent("Save"), "SubmittedCommand");
-			form.Add(new ByteArrayContent(new byte[] { 65, 66, 67 }), "file", "notes-" + tag + ".txt");
-			form.Add(new ByteArrayContent(png), "image", "hero.png");
 			using (var site = Site.Admin())
 			{
-				Assert.Equal("/cms-admin/pages", site.Http.PostAsync("/cms-admin/pages/new", form).Result.Headers.Location.OriginalString);
+				var created = site.PostFiles("/cms-admin/pages/new", "Title", "Page " + tag, "Body", "<p>Body " + tag + "</p>", "SubmittedCommand", "Save", "file", null, "image", null);
+				Assert.Equal("/cms-admin/pages", created.Headers.Location.OriginalString);
 				Assert.Contains(">page-" + tag + "<", site.Text("/cms-admin/pages"));
 				var html = site.Text("/content/page-" + tag);
 				Assert.Contains("<p>Body " + tag + "</p>", html);
 				var file = site.Get("/uploads/" + Db.Scalar("SELECT f.ID FROM FileUploads f JOIN CmsPages p ON p.ID = f.CmsPageID WHERE p.UrlName = @p0", "page-" + tag));
-				Assert.Equal("ABC", Site.Body(file));
+				Assert.Equal(Site.Png, file.Content.ReadAsByteArrayAsync().Result);
 				var image = site.Get("/images/" + Db.Scalar("SELECT i.ID FROM Images i JOIN CmsPages p ON p.ID = i.CmsPageID WHERE p.UrlName = @p0", "page-" + tag) + "/Hero/HeroImages");
 				Assert.Equal("image/jpeg", image.Content.Headers.ContentType.MediaType);
 			}

@@ -8,18 +8,6 @@ namespace ElbeVel.Web.Tests
 {
 	public class AdminTourTests
 	{
-		static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEUlEQVR42mM4oaGBFTEMLQkAgl1GARdiiXUAAAAASUVORK5CYII=");
-
-		/// <summary>Posts name/value pairs as multipart; a null value sends a PNG file under that name.</summary>
-		static HttpResponseMessage Post(Site site, string path, params string[] form)
-		{
-			var content = new MultipartFormDataContent();
-			for (int i = 0; i < form.Length; i += 2)
-				if (form[i + 1] == null) content.Add(new ByteArrayContent(Png), form[i], "x.png");
-				else content.Add(new StringContent(form[i + 1]), form[i]);
-			return site.Http.PostAsync(path, content).Result;
-		}
-
 		/// <summary>The last Guid in the redirect's path: the ID of what was just made.</summary>
 		static Guid Made(HttpResponseMessage response)
 		{
@@ -36,7 +24,7 @@ namespace ElbeVel.Web.Tests
 
 		static string Group(Site site, string name, params string[] more)
 		{
-			return "/tour-admin/" + Made(Post(site, "/tour-admin/new", new[] { "GroupName", name, "Description", "D", "SubmittedCommand", "Save" }.Concat(more.Length > 0 ? more : new[] { "Gallery.Caption", "" }).ToArray()));
+			return "/tour-admin/" + Made(site.PostFiles("/tour-admin/new", new[] { "GroupName", name, "Description", "D", "SubmittedCommand", "Save" }.Concat(more.Length > 0 ? more : new[] { "Gallery.Caption", "" }).ToArray()));
 		}
 
 		static Guid Point(Site site, string group, string name)
@@ -47,7 +35,7 @@ namespace ElbeVel.Web.Tests
 		/// <summary>Posts the tour form to path (group + "/tours/create" or a tour's page) with Save unless more names a command.</summary>
 		static HttpResponseMessage Tour(Site site, string path, string code, string title, Guid[] lists, params string[] more)
 		{
-			return Post(site, path, new[] { "MainInformation.Code", code, "MainInformation.Title", title, "MainInformation.Summary", "Summary of " + title,
+			return site.PostFiles(path, new[] { "MainInformation.Code", code, "MainInformation.Title", title, "MainInformation.Summary", "Summary of " + title,
 				"AdditionalInformation.Price", "123.5", "SearchInformation.Duration", lists[0].ToString(), "SearchInformation.DepartureLocation", lists[1].ToString() }
 				.Concat(more.Contains("SubmittedCommand") ? more : more.Concat(new[] { "SubmittedCommand", "Save" })).ToArray());
 		}
@@ -63,9 +51,9 @@ namespace ElbeVel.Web.Tests
 				var image = (Guid)Db.Scalar("SELECT ID FROM Images WHERE Caption = @p0", "First " + tag);
 				Assert.Contains("/images/" + image + "/Thumbnail", site.Text(edit));
 				Assert.Equal(HttpStatusCode.OK, site.Get("/images/" + image + "/Thumbnail").StatusCode);
-				Made(Post(site, edit, "GroupName", "G", "Description", "D", "Gallery.IDs", image.ToString(), "Gallery.Captions", "New " + tag, "Gallery.Caption", "", "SubmittedCommand", "Save"));
+				Made(site.PostFiles(edit, "GroupName", "G", "Description", "D", "Gallery.IDs", image.ToString(), "Gallery.Captions", "New " + tag, "Gallery.Caption", "", "SubmittedCommand", "Save"));
 				Assert.Contains("value=\"New " + tag + "\"", site.Text(edit));
-				Made(Post(site, edit, "GroupName", "G", "Description", "D", "Gallery.Caption", "", "SubmittedCommand", "Save"));
+				Made(site.PostFiles(edit, "GroupName", "G", "Description", "D", "Gallery.Caption", "", "SubmittedCommand", "Save"));
 				Assert.Equal(HttpStatusCode.NotFound, site.Get("/images/" + image + "/Thumbnail").StatusCode);
 			}
 		}

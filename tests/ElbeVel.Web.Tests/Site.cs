@@ -42,6 +42,18 @@ namespace ElbeVel.Web.Tests
 			return Http.PostAsync(path, new FormUrlEncodedContent(fields)).Result;
 		}
 
+		public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEUlEQVR42mM4oaGBFTEMLQkAgl1GARdiiXUAAAAASUVORK5CYII=");
+
+		/// <summary>Posts name/value pairs as multipart; a null value sends Png as a file under that name.</summary>
+		public HttpResponseMessage PostFiles(string path, params string[] form)
+		{
+			var content = new MultipartFormDataContent();
+			for (int i = 0; i < form.Length; i += 2)
+				if (form[i + 1] == null) content.Add(new ByteArrayContent(Png), form[i], "x.png");
+				else content.Add(new StringContent(form[i + 1]), form[i]);
+			return Http.PostAsync(path, content).Result;
+		}
+
 		public static string Body(HttpResponseMessage response)
 		{
 			return response.Content.ReadAsStringAsync().Result;
