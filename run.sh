@@ -28,6 +28,7 @@ if [ ! -f "$RUN_DIR/cert.pem" ]; then
 fi
 cat > "$RUN_DIR/nginx.conf" <<CONF
 daemon off;
+$([ "$(id -u)" != 0 ] || echo "user root root;")
 pid $RUN_DIR/nginx.pid;
 error_log $RUN_DIR/nginx-error.log;
 events {}

@@ -1,4 +1,7 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -55,6 +58,33 @@ namespace ElbeVel.Web.Tests
 				Assert.Contains("value=\"New " + tag + "\"", site.Text(edit));
 				Made(site.PostFiles(edit, "GroupName", "G", "Description", "D", "Gallery.Caption", "", "SubmittedCommand", "Save"));
 				Assert.Equal(HttpStatusCode.NotFound, site.Get("/images/" + image + "/Thumbnail").StatusCode);
+			}
+		}
+
+		[Fact]
+		public void Layout_jquery_and_a_gallery_image_over_64_KB_are_served_whole()
+		{
+			var tag = Data.Tag();
+			Lists(tag);
+			var random = new Random();
+			var png = new MemoryStream();
+			using (var bitmap = new Bitmap(300, 300))
+			{
+				for (int x = 0; x < 300; x++)
+					for (int y = 0; y < 300; y++)
+						bitmap.SetPixel(x, y, Color.FromArgb(random.Next(0x1000000) | unchecked((int)0xFF000000)));
+				bitmap.Save(png, ImageFormat.Png);
+			}
+			Assert.True(png.Length > 64 * 1024);
+			using (var site = Site.Admin())
+			{
+				Assert.Equal(HttpStatusCode.OK, site.Get("/node_modules/jquery/dist/jquery.min.js").StatusCode);
+				Made(site.PostFiles("/tour-admin/new", png.ToArray(), "GroupName", "G " + tag, "Description", "D", "Gallery.Caption", "Big " + tag, "image", null, "SubmittedCommand", "Save"));
+				var image = (Guid)Db.Scalar("SELECT ID FROM Images WHERE Caption = @p0", "Big " + tag);
+				var large = site.Get("/images/" + image + "/Large");
+				var jpeg = large.Content.ReadAsByteArrayAsync().Result;
+				Assert.Equal(large.Content.Headers.ContentLength, jpeg.Length);
+				Assert.True(jpeg.Length > 64 * 1024 && jpeg[0] == 0xFF && jpeg[1] == 0xD8 && jpeg[jpeg.Length - 2] == 0xFF && jpeg[jpeg.Length - 1] == 0xD9);
 			}
 		}
 

@@ -47,9 +47,15 @@ namespace ElbeVel.Web.Tests
 		/// <summary>Posts name/value pairs as multipart; a null value sends Png as a file under that name.</summary>
 		public HttpResponseMessage PostFiles(string path, params string[] form)
 		{
+			return PostFiles(path, Png, form);
+		}
+
+		/// <summary>As PostFiles, with file as the file sent.</summary>
+		public HttpResponseMessage PostFiles(string path, byte[] file, params string[] form)
+		{
 			var content = new MultipartFormDataContent();
 			for (int i = 0; i < form.Length; i += 2)
-				if (form[i + 1] == null) content.Add(new ByteArrayContent(Png), form[i], "x.png");
+				if (form[i + 1] == null) content.Add(new ByteArrayContent(file), form[i], "x.png");
 				else content.Add(new StringContent(form[i + 1]), form[i]);
 			return Http.PostAsync(path, content).Result;
 		}
