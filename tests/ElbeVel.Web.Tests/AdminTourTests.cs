@@ -27,7 +27,13 @@ namespace ElbeVel.Web.Tests
 
 		static string Group(Site site, string name, params string[] more)
 		{
-			return "/tour-admin/" + Made(site.PostFiles("/tour-admin/new", new[] { "GroupName", name, "Description", "D", "SubmittedCommand", "Save" }.Concat(more.Length > 0 ? more : new[] { "Gallery.Caption", "" }).ToArray()));
+			return Group(site, name, Site.Png, more);
+		}
+
+		/// <summary>Creates a tour group, sending file for any null value in more; returns the group's admin path.</summary>
+		static string Group(Site site, string name, byte[] file, params string[] more)
+		{
+			return "/tour-admin/" + Made(site.PostFiles("/tour-admin/new", file, new[] { "GroupName", name, "Description", "D", "SubmittedCommand", "Save" }.Concat(more.Length > 0 ? more : new[] { "Gallery.Caption", "" }).ToArray()));
 		}
 
 		static Guid Point(Site site, string group, string name)
@@ -79,7 +85,7 @@ namespace ElbeVel.Web.Tests
 			using (var site = Site.Admin())
 			{
 				Assert.Equal(HttpStatusCode.OK, site.Get("/node_modules/jquery/dist/jquery.min.js").StatusCode);
-				Made(site.PostFiles("/tour-admin/new", png.ToArray(), "GroupName", "G " + tag, "Description", "D", "Gallery.Caption", "Big " + tag, "image", null, "SubmittedCommand", "Save"));
+				Group(site, "G " + tag, png.ToArray(), "Gallery.Caption", "Big " + tag, "image", null);
 				var image = (Guid)Db.Scalar("SELECT ID FROM Images WHERE Caption = @p0", "Big " + tag);
 				var large = site.Get("/images/" + image + "/Large");
 				var jpeg = large.Content.ReadAsByteArrayAsync().Result;
