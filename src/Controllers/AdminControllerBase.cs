@@ -62,21 +62,24 @@ namespace ElbeVel.Web.Controllers
 			var sortOrder = 0;
 
 			foreach (var newDatum in newData)
+			{
 				if (newDatum.ID.HasValue)
 				{
 					// First throws if a submitted ID is not in the table.
 					var existing = oldData.First(d => getID(d) == newDatum.ID.Value);
 					updater(existing, sortOrder, newDatum.Name);
-					// Only rows that already exist advance the counter, so new rows are numbered
-					// after them: with 3 existing rows, the first new one gets order 3.
-					sortOrder++;
 				}
+				// Every entry, new or existing, advances the counter, so each row's order is its
+				// position in the sorted data.
+				sortOrder++;
+			}
 
 			// Add the rows to the database that don't exist yet.
 
 			newData
-				.Where(d => !d.ID.HasValue)
-				.Select((d, i) => creator(d.Name, i + sortOrder))
+				.Select((d, i) => new { Datum = d, SortOrder = i })
+				.Where(d => !d.Datum.ID.HasValue)
+				.Select(d => creator(d.Datum.Name, d.SortOrder))
 				.ForEach(d => set.AddObject(d));
 
 			// True means at least one removed entry was kept because it still had children.
@@ -85,10 +88,10 @@ namespace ElbeVel.Web.Controllers
 
         protected void SaveDatabaseAndClearCache()
         {
-            // The cache key is changed before saving, so cached content is not served after an
-            // edit.
-            MvcApplication.SetCacheKey();
+            // The cache key is changed after saving, so content cached before the save is not served
+            // after an edit.
             Database.Save();
+            MvcApplication.SetCacheKey();
         }
 
         /// <summary>
@@ -111,16 +114,6 @@ namespace ElbeVel.Web.Controllers
             if (Request.Files.Count <= 0 || file == null || file.ContentLength == 0)
                 return;
 
-            // Deletes stored image files for the old ID before the gallery's images of this set are
-            // removed, so the replaced header image leaves no files behind.
-            if (deleteFirst && oldID.HasValue)
-            {
-                // Clean up after the last image.
-                ImageService.DeleteImage(imageSetKey, oldID);
-                foreach (var old in data.Images.Where(i => i.ImageKey == imageSetKey).ToArray())
-                    Database.Store.Context.DeleteObject(old);
-            }
-
             var image = file;
             if (image == null || image.ContentLength <= 0) return;
 
@@ -132,10 +125,20 @@ namespace ElbeVel.Web.Controllers
                                    Caption = caption ?? ""
                                };
 
-            // Processing runs before the image joins the gallery, so an unreadable upload throws
-            // and nothing is added.
+            // Processing runs before the old image is removed and the new one joins the gallery, so
+            // an unreadable upload throws and nothing is added or removed.
             using (var imageToProcess = System.Drawing.Image.FromStream(image.InputStream))
                 ImageService.ProcessImage(imageSetKey, newImage.ID, imageToProcess);
+
+            // Deletes stored image files for the old ID before the gallery's images of this set are
+            // removed, so the replaced header image leaves no files behind.
+            if (deleteFirst && oldID.HasValue)
+            {
+                // Clean up after the last image.
+                ImageService.DeleteImage(imageSetKey, oldID);
+                foreach (var old in data.Images.Where(i => i.ImageKey == imageSetKey).ToArray())
+                    Database.Store.Context.DeleteObject(old);
+            }
 
             data.Images.Add(newImage);
 

@@ -15,7 +15,7 @@ namespace ElbeVel.Web.Controllers
 		{
 			// Safety.
 
-			if (!target.StartsWith("/") || target.Contains("//"))
+			if (!target.StartsWith("/") || target.Contains("//") || target.StartsWith("/\\"))
 				return new EmptyResult();
 
 			// Safety again. Not sure why this seems to be needed. 

@@ -58,6 +58,8 @@ namespace ElbeVel.Web.Controllers
 			if (Request.Cookies[FavsCookie] == null)
 				throw new ApplicationException("no cookie");
 			var basket = GetBasketFromCookie();
+			if (basket == null)
+				return RedirectToAction("List");
 			basket.Email = input.EmailAddress;
 			basket.SendEmail(Request.Url.GetLeftPart(UriPartial.Authority));
 			if (input.Subscribe)
@@ -117,8 +119,10 @@ namespace ElbeVel.Web.Controllers
 		[HttpPost]
 		public ActionResult Remove(Guid id)
 		{
-			var basket = GetBasketFromCookie();
-			var item = basket.BasketItems.First(b => b.ID == id);
+			var basket = (Request.Cookies[FavsCookie] == null) ? null : GetBasketFromCookie();
+			var item = (basket == null) ? null : basket.BasketItems.FirstOrDefault(b => b.ID == id);
+			if (item == null)
+				return RedirectToAction("List");
 			Database.BasketItems.DeleteObject(item);
 			Database.Save();
             this.SetStatus("Favourite removed.", new object[0]);

@@ -144,6 +144,11 @@ namespace ElbeVel.Web.Controllers
 		public ActionResult File(Guid id)
 		{
 			var fileUpload = FileUploadQueries.ById(Database.FileUploads, id);
+			if (fileUpload == null)
+			{
+				base.Response.StatusCode = 404;
+				return null;
+			}
 			base.Response.WriteFile(fileUpload.FileNameAndPath);
 			base.Response.AddHeader("Content-Disposition", string.Format(" {0};filename={1} ", "attachment", fileUpload.Name));
 			base.Response.AddHeader("Content-Length", fileUpload.ByteCount.ToString());
@@ -151,6 +156,7 @@ namespace ElbeVel.Web.Controllers
 		}
 
 		[Route("/cache/clear")]
+		[Authorize]
 		public ActionResult CacheClear()
 		{
 			MvcApplication.SetCacheKey();

@@ -34,9 +34,9 @@ namespace ElbeVel.Web.Extensions
 
         protected static bool IsSafeReturnUrl(string returnUrl)
         {
-            // A leading slash keeps the target on this site, and rejecting "//" stops
-            // protocol-relative URLs that would leave it.
-            return returnUrl.StartsWith("/") && !returnUrl.Contains("//");
+            // A leading slash keeps the target on this site, and rejecting "//" and a leading "/\"
+            // stops protocol-relative URLs that would leave it.
+            return returnUrl.StartsWith("/") && !returnUrl.Contains("//") && !returnUrl.StartsWith("/\\");
         }
 
         protected static string TranslateSortKey(string sortkey)

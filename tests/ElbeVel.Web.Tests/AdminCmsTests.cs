@@ -57,8 +57,12 @@ namespace ElbeVel.Web.Tests
 				Assert.Contains("<p>Body " + tag + "</p>", html);
 				var file = site.Get("/uploads/" + Db.Scalar("SELECT f.ID FROM FileUploads f JOIN CmsPages p ON p.ID = f.CmsPageID WHERE p.UrlName = @p0", "page-" + tag));
 				Assert.Equal(Site.Png, file.Content.ReadAsByteArrayAsync().Result);
-				var image = site.Get("/images/" + Db.Scalar("SELECT i.ID FROM Images i JOIN CmsPages p ON p.ID = i.CmsPageID WHERE p.UrlName = @p0", "page-" + tag) + "/Hero/HeroImages");
-				Assert.Equal("image/jpeg", image.Content.Headers.ContentType.MediaType);
+				var image = "/images/" + Db.Scalar("SELECT i.ID FROM Images i JOIN CmsPages p ON p.ID = i.CmsPageID WHERE p.UrlName = @p0", "page-" + tag) + "/Hero/HeroImages";
+				Assert.Equal("image/jpeg", site.Get(image).Content.Headers.ContentType.MediaType);
+				var unreadable = site.PostFiles("/cms-admin/pages/" + Db.Scalar("SELECT ID FROM CmsPages WHERE UrlName = @p0", "page-" + tag), new byte[] { 1, 2, 3 },
+					"Title", "Page " + tag, "SubmittedCommand", "Save", "image", null);
+				Assert.StartsWith("/Error", unreadable.Headers.Location.OriginalString);
+				Assert.Equal(HttpStatusCode.OK, site.Get(image).StatusCode);
 			}
 		}
 

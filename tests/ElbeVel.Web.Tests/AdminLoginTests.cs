@@ -28,8 +28,8 @@ namespace ElbeVel.Web.Tests
 				Assert.Equal(HttpStatusCode.Found, response.StatusCode);
 				Assert.Equal("/admin/login?ReturnUrl=%2fcms-admin%2fpages", response.Headers.Location.OriginalString);
 				Assert.Contains("value=\"/cms-admin/pages\"", site.Text(response.Headers.Location.OriginalString));
-				var offSite = site.Post("/admin/login", "Email", "admin@example.com", "Password", "admin", "returnUrl", "//example.com/x");
-				Assert.Equal("/admin/splash", offSite.Headers.Location.OriginalString);
+				foreach (var offSite in new[] { "//example.com/x", "/\\example.com/x" })
+					Assert.Equal("/admin/splash", site.Post("/admin/login", "Email", "admin@example.com", "Password", "admin", "returnUrl", offSite).Headers.Location.OriginalString);
 				var local = site.Post("/admin/login", "Email", "admin@example.com", "Password", "admin", "returnUrl", "/cms-admin/pages");
 				Assert.Equal("/cms-admin/pages", local.Headers.Location.OriginalString);
 			}
@@ -41,9 +41,12 @@ namespace ElbeVel.Web.Tests
 			using (var site = Site.Admin())
 			{
 				Assert.Equal("/terms", site.Get("/admin/preview?target=/terms").Headers.Location.OriginalString);
-				var refused = site.Get("/admin/preview?target=//example.com/x");
-				Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
-				Assert.Equal("", Site.Body(refused));
+				foreach (var offSite in new[] { "//example.com/x", "/%5Cexample.com/x" })
+				{
+					var refused = site.Get("/admin/preview?target=" + offSite);
+					Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+					Assert.Equal("", Site.Body(refused));
+				}
 			}
 		}
 

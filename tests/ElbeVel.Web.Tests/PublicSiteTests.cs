@@ -170,13 +170,16 @@ namespace ElbeVel.Web.Tests
 		[Fact]
 		public void A_failing_request_goes_to_the_error_page_with_its_reference()
 		{
+			var secret = Data.Tag();
 			using (var site = new Site(false))
 			{
-				var location = site.Get("/unsubscribe?id=" + Guid.NewGuid()).Headers.Location.ToString();
+				site.Cookies.Add(new Uri(Site.Url), new Cookie("session", "cookie" + secret));
+				var location = site.Post("/unsubscribe?id=" + Guid.NewGuid(), "Password", "form" + secret).Headers.Location.ToString();
 				var reference = location.Substring(location.IndexOf("Reference=") + 10);
 				Assert.Contains("Reference: " + reference, site.Text(location));
 				var log = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("SITE_DB")), "Logs", "site.log");
 				Assert.Contains("(ref #" + reference + ")", File.ReadAllText(log));
+				Assert.DoesNotContain(secret, File.ReadAllText(log));
 			}
 		}
 
@@ -186,7 +189,9 @@ namespace ElbeVel.Web.Tests
 			var tag = Data.Tag();
 			Text("/home");
 			Page("n" + tag, (Guid)Db.Scalar("SELECT ID FROM CmsSections WHERE InternalName = 'About Us'"), 5);
-			using (var site = new Site(false))
+			using (var visitor = new Site(false))
+				Assert.StartsWith("/admin/login", visitor.Get("/cache/clear").Headers.Location.OriginalString);
+			using (var site = Site.Admin())
 				for (var i = 0; i < 2; i++)
 					Assert.Equal(HttpStatusCode.OK, site.Get("/cache/clear").StatusCode);
 			Assert.Contains("/content/n" + tag + "\"", Text("/home"));

@@ -56,8 +56,10 @@ namespace ElbeVel.Web.Extensions.HttpModules
 			string data = "";
 			foreach (string s in Request.Params.AllKeys)
 			{
-				// Keys starting with "ALL" are skipped because they repeat every server variable.
-				if (!s.StartsWith("ALL"))
+				// Keys starting with "ALL" are skipped because they repeat every server variable; form
+				// fields and cookies, with the Cookie header, are left out as they can hold passwords
+				// and sign-in tickets.
+				if (!s.StartsWith("ALL") && s != "HTTP_COOKIE" && !Request.Form.AllKeys.Contains(s) && !Request.Cookies.AllKeys.Contains(s))
 					data += s + ":" + Request.Params[s] + "\r\n";
 			}
 
@@ -89,12 +91,12 @@ namespace ElbeVel.Web.Extensions.HttpModules
 
 		private void ShowGenericException(string reference)
 		{
-			Response.Redirect(string.Format("~/Error?Reference={0}", reference));
+			Response.Redirect(string.Format("~/Error?Reference={0}", reference), false);
 		}
 
 		private void ShowHttpException(HttpException ex, string reference)
 		{
-			Response.Redirect(string.Format("~/Error?Code={0}&Message={1}&Reference={2}", ex.GetHttpCode(), Server.UrlEncode(ex.Message), reference));
+			Response.Redirect(string.Format("~/Error?Code={0}&Message={1}&Reference={2}", ex.GetHttpCode(), Server.UrlEncode(ex.Message), reference), false);
 		}
 
 		public static string GetReferenceNumber()

@@ -97,7 +97,7 @@ namespace ElbeVel.Web.Extensions.UI
 				builder.MergeAttribute("href", "javascript:;");
 				// Opens the preview and then triggers the first .button in the form, which saves
 				// the form.
-				builder.MergeAttribute("onclick", "window.open('/admin/preview?target=" + html.AttributeEncode(html.ViewData["PreviewUrl"]) + "', 'preview'); $(this).closest('form').find('.button:first').mousedown().click();");
+				builder.MergeAttribute("onclick", "window.open('/admin/preview?target=" + HttpUtility.UrlEncode(html.ViewData["PreviewUrl"].ToString()) + "', 'preview'); $(this).closest('form').find('.button:first').mousedown().click();");
 				builder.SetInnerText("Save & View");
 
 				return new HtmlString(builder.ToString());
