@@ -21,9 +21,9 @@ namespace ElbeVel.Web.Controllers
 	[SessionState(SessionStateBehavior.Disabled)]
 	public class GeneralController : ControllerBase
 	{
-		private const string since = "If-Modified-Since";
+		private const string IfModifiedSinceHeader = "If-Modified-Since";
 
-		private const string eTag = "Etag";
+		private const string EtagHeader = "Etag";
 
 		[Route("/error")]
 		public ActionResult Error(string code = null, string message = null, string reference = null)
@@ -49,9 +49,9 @@ namespace ElbeVel.Web.Controllers
 			List<GoogleSiteMapEntry> list = new List<GoogleSiteMapEntry>();
 
 			string leftPart = base.Request.Url.GetLeftPart(UriPartial.Authority);
-			DateTime t = Database.CmsSnippets.OrderByDescending(d => d.TimeModified).Select(d => d.TimeModified).First();
-			DateTime t2 = Database.Tours.OrderByDescending(d => d.TimeModified).Select(d => d.TimeModified).FirstOrDefault();
-			list.Add(CreateEntry(base.Url.Action("Home", "Cms"), (t > t2) ? t : t2, leftPart, 0.8));
+			DateTime snippetsModified = Database.CmsSnippets.OrderByDescending(d => d.TimeModified).Select(d => d.TimeModified).First();
+			DateTime toursModified = Database.Tours.OrderByDescending(d => d.TimeModified).Select(d => d.TimeModified).FirstOrDefault();
+			list.Add(CreateEntry(base.Url.Action("Home", "Cms"), (snippetsModified > toursModified) ? snippetsModified : toursModified, leftPart, 0.8));
 			list.AddRange(
 				from tour in Database.Tours.AsEnumerable()
 				select CreateEntry(base.Url.Tour(tour), tour.TimeModified, leftPart, 0.7)
@@ -62,7 +62,7 @@ namespace ElbeVel.Web.Controllers
 			);
 			list.Add(CreateEntry(base.Url.Action("ContactUs", "Contact"), Database.CmsPages.Single(c => c.UrlName == "contact-us").TimeModified, leftPart, 0.3));
 			list.Add(CreateEntry(base.Url.Action("AgentContactUs", "Contact"), Database.CmsPages.Single(c => c.UrlName == "agents").TimeModified, leftPart, 0.2));
-			googleSiteMap.Entries = list.ToArray<GoogleSiteMapEntry>();
+			googleSiteMap.Entries = list.ToArray();
 			base.Response.Clear();
 			base.Response.ContentType = "text/xml";
 			XmlSerializerNamespaces xmlSerializerNamespaces = new XmlSerializerNamespaces();
@@ -91,21 +91,20 @@ namespace ElbeVel.Web.Controllers
 		[Route("/images/{id}/{mode}/{imageSetKey}")]
 		public ActionResult ImageSet(Guid id, string mode, string imageSetKey)
 		{
-			string mode2 = mode;
-			if (!IsNameSegment(imageSetKey) || !IsNameSegment(mode2))
+			if (!IsNameSegment(imageSetKey) || !IsNameSegment(mode))
 			{
 				base.Response.StatusCode = 404;
 				return null;
 			}
-			string path = ImageService.GetPath(imageSetKey, mode2, id);
+			string path = ImageService.GetPath(imageSetKey, mode, id);
 			FileInfo fileInfo = new FileInfo(path);
 			DateTime lastWriteTime = fileInfo.LastWriteTime;
 			DateTime timeLoaded = lastWriteTime.AddTicks(lastWriteTime.Ticks % TimeSpan.TicksPerSecond * -1);
-			if (base.Request.Headers["If-Modified-Since"] != null || base.Request.Headers["Etag"] != null)
+			if (base.Request.Headers[IfModifiedSinceHeader] != null || base.Request.Headers[EtagHeader] != null)
 			{
 				try
 				{
-					DateTime d = (base.Request.Headers["If-Modified-Since"] != null) ? DateTime.Parse(base.Request.Headers["If-Modified-Since"], null) : new DateTime(long.Parse(base.Request.Headers["Etag"]));
+					DateTime d = (base.Request.Headers[IfModifiedSinceHeader] != null) ? DateTime.Parse(base.Request.Headers[IfModifiedSinceHeader], null) : new DateTime(long.Parse(base.Request.Headers[EtagHeader]));
 					if (timeLoaded <= d)
 					{
 						base.Response.StatusCode = 304;
@@ -188,46 +187,41 @@ namespace ElbeVel.Web.Controllers
 		{
 			NavItem navItem = new NavItem();
 			UrlHelper helper = base.Url;
-			IOrderedQueryable<CmsPage> CmsPageCache = Database.CmsPages.OrderBy(c => c.SortOrder);
+			IOrderedQueryable<CmsPage> sortedPages = Database.CmsPages.OrderBy(c => c.SortOrder);
 			string leftPart = base.Request.Url.GetLeftPart(UriPartial.Authority);
 			navItem.Children.Add(CreateEntry(helper.Action("Home", "Cms"), leftPart, "Home", null));
 			List<NavItem> list = new List<NavItem> {
 				CreateEntry(helper.Action("AdvancedSearch", "Search"), leftPart, "Advanced Search", null)
 			};
-			list.AddRange(CreateEntries(CmsPageCache.Where(c => c.CmsSection.InternalName == "Tours" && !c.IsSpecial), helper, leftPart));
+			list.AddRange(CreateEntries(sortedPages.Where(c => c.CmsSection.InternalName == "Tours" && !c.IsSpecial), helper, leftPart));
 			navItem.Children.Add(CreateEntry(helper.Action("AdvancedSearch", "Search"), leftPart, "Tours", list));
-			List<Tour> source = Enumerable.ToList<Tour>(Database.TourGroups.Where(x => x.InternalName.StartsWith("You Drive")).SelectMany(x => x.Tours));
-			IEnumerable<NavItem> childItems = Enumerable.Select<Tour, NavItem>(Enumerable.OrderBy<Tour, string>(source, x => x.Code), x => new NavItem {
+			List<Tour> source = Database.TourGroups.Where(x => x.InternalName.StartsWith("You Drive")).SelectMany(x => x.Tours).ToList();
+			IEnumerable<NavItem> childItems = source.OrderBy(x => x.Code).Select(x => new NavItem {
 				Name = x.DisplayName,
 				Url = helper.Tour(x)
 			});
-			NavItem navItem2 = CreateEntry(helper.Action("Index", "Home"), leftPart, "<i>You</i>&nbsp;&nbsp;Drive", childItems);
-			navItem.Children.Add(navItem2);
-			AddCmsSection(navItem, helper, leftPart, CmsPageCache, "Bookings");
-			AddCmsSection(navItem, helper, leftPart, CmsPageCache, "Need to Know");
+			navItem.Children.Add(CreateEntry(helper.Action("Index", "Home"), leftPart, "<i>You</i>&nbsp;&nbsp;Drive", childItems));
+			AddCmsSection(navItem, helper, leftPart, sortedPages, "Bookings");
+			AddCmsSection(navItem, helper, leftPart, sortedPages, "Need to Know");
 			navItem.Children.Add(CreateEntry("/?93b7f-1192921", "http://bookings.bookitsecure.com", "HOT DEALS", null));
-			AddCmsSection(navItem, helper, leftPart, CmsPageCache, "About Us");
-			var a = CreateEntry(helper.Action("ContactUs", "Contact"), leftPart, "Contact", null);
-			a.Children.Add(CreateEntry(helper.Action("AgentContactUs", "Contact"), leftPart, "Agents", null));
-			navItem.Children.Add(a);
+			AddCmsSection(navItem, helper, leftPart, sortedPages, "About Us");
+			var contact = CreateEntry(helper.Action("ContactUs", "Contact"), leftPart, "Contact", null);
+			contact.Children.Add(CreateEntry(helper.Action("AgentContactUs", "Contact"), leftPart, "Agents", null));
+			navItem.Children.Add(contact);
 			return PartialView("Nav", navItem);
 		}
 
-		private static void AddCmsSection(NavItem item, UrlHelper helper, string leftPart, IOrderedQueryable<CmsPage> CmsPageCache, string sectionName)
+		private static void AddCmsSection(NavItem item, UrlHelper helper, string leftPart, IOrderedQueryable<CmsPage> sortedPages, string sectionName)
 		{
-			CmsPage cmsPage = CmsPageCache.FirstOrDefault(c => c.CmsSection.InternalName == sectionName);
+			CmsPage cmsPage = sortedPages.FirstOrDefault(c => c.CmsSection.InternalName == sectionName);
 			if (cmsPage == null)
 			{
 				return;
 			}
-			List<NavItem> children = item.Children;
 			string url = helper.Action("CmsPage", "Cms", new {
 				key = cmsPage.UrlName
 			});
-			string leftPart2 = leftPart;
-			string sectionName2 = sectionName;
-			IOrderedQueryable<CmsPage> pages = CmsPageCache;
-			children.Add(CreateEntry(url, leftPart2, sectionName2, CreateEntries(pages.Where(c => c.CmsSection.InternalName == sectionName).AsEnumerable().Skip(1), helper, leftPart)));
+			item.Children.Add(CreateEntry(url, leftPart, sectionName, CreateEntries(sortedPages.Where(c => c.CmsSection.InternalName == sectionName).AsEnumerable().Skip(1), helper, leftPart)));
 		}
 
 		private static IEnumerable<NavItem> CreateEntries(IEnumerable<CmsPage> childItems, UrlHelper helper, string leftPart)
@@ -265,7 +259,7 @@ namespace ElbeVel.Web.Controllers
 			{
 				throw new ArgumentException(string.Format("subscription {0} not found", id));
 			}
-			subscription.TimeUnsubscribed = new DateTime?(DateTime.Now);
+			subscription.TimeUnsubscribed = DateTime.Now;
 			Database.Save();
 			return View();
 		}
