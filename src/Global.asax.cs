@@ -118,13 +118,13 @@ namespace ElbeVel.Web
     public class RequestOrDefaultContextStore<TStore>
         : IContextStore<TStore> where TStore : class
     {
-        private RequestContextStore<TStore> First;
-        private ThreadContextStore<TStore> Second;
+        private RequestContextStore<TStore> RequestStore;
+        private ThreadContextStore<TStore> ThreadStore;
 
         public RequestOrDefaultContextStore()
         {
-            First = new RequestContextStore<TStore>();
-            Second = new ThreadContextStore<TStore>();
+            RequestStore = new RequestContextStore<TStore>();
+            ThreadStore = new ThreadContextStore<TStore>();
         }
 
         public TStore Context
@@ -132,15 +132,15 @@ namespace ElbeVel.Web
             get
             {
                 if (HttpContext.Current == null)
-                    return Second.Context;
-                return First.Context;
+                    return ThreadStore.Context;
+                return RequestStore.Context;
             }
             set
             {
                 if (HttpContext.Current == null)
-                    Second.Context = value;
+                    ThreadStore.Context = value;
                 else
-                    First.Context = value;
+                    RequestStore.Context = value;
             }
         }
     }
