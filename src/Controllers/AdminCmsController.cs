@@ -215,15 +215,15 @@ namespace ElbeVel.Web.Controllers
             if (Request.Files.Count <= 0 || Request.Files["file"] == null || Request.Files["file"].ContentLength == 0)
                 return;
 
-            var image = Request.Files["file"];
-            if (image == null || image.ContentLength <= 0) return;
+            var file = Request.Files["file"];
+            if (file == null || file.ContentLength <= 0) return;
             
             var newFile = new FileUpload
             {
                 TimeUploaded = DateTime.Now,
-                Name = Path.GetFileName(image.FileName),
-                ByteCount = image.ContentLength,
-                Extension = Path.GetExtension(image.FileName)
+                Name = Path.GetFileName(file.FileName),
+                ByteCount = file.ContentLength,
+                Extension = Path.GetExtension(file.FileName)
             };
 
             // The storage directory is created on first use, since SaveAs needs it to exist.
@@ -231,7 +231,7 @@ namespace ElbeVel.Web.Controllers
             if (!Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
 
-            image.SaveAs(newFile.FileNameAndPath);
+            file.SaveAs(newFile.FileNameAndPath);
             data.FileUploads.Add(newFile);
         }
 	}

@@ -114,9 +114,6 @@ namespace ElbeVel.Web.Controllers
             if (Request.Files.Count <= 0 || file == null || file.ContentLength == 0)
                 return;
 
-            var image = file;
-            if (image == null || image.ContentLength <= 0) return;
-
             var newImage = new Image
                                {
                                    ImageKey = imageSetKey,
@@ -127,7 +124,7 @@ namespace ElbeVel.Web.Controllers
 
             // Processing runs before the old image is removed and the new one joins the gallery, so
             // an unreadable upload throws and nothing is added or removed.
-            using (var imageToProcess = System.Drawing.Image.FromStream(image.InputStream))
+            using (var imageToProcess = System.Drawing.Image.FromStream(file.InputStream))
                 ImageService.ProcessImage(imageSetKey, newImage.ID, imageToProcess);
 
             // Deletes stored image files for the old ID before the gallery's images of this set are
