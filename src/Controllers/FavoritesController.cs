@@ -73,7 +73,7 @@ namespace ElbeVel.Web.Controllers
 				subscription.TimeSubscribed = DateTime.Now;
 			}
 			Database.Save();
-            this.SetStatus(string.Format("An email has being sent to {0} allowing acces to your favourites.", basket.Email), new object[0]);
+            this.SetStatus(string.Format("An email has being sent to {0} allowing acces to your favourites.", basket.Email));
 			return RedirectToAction("List");
 		}
 
@@ -111,7 +111,7 @@ namespace ElbeVel.Web.Controllers
 				basket.BasketItems.Add(item);
 				Database.Save();
 			}
-            this.SetStatus("Tour added to favorites.", new object[0]);
+            this.SetStatus("Tour added to favorites.");
 			return RedirectToAction("List");
 		}
 
@@ -125,7 +125,7 @@ namespace ElbeVel.Web.Controllers
 				return RedirectToAction("List");
 			Database.BasketItems.DeleteObject(item);
 			Database.Save();
-            this.SetStatus("Favourite removed.", new object[0]);
+            this.SetStatus("Favourite removed.");
 			return RedirectToAction("List");
 		}
 	}
