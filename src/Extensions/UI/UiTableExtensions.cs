@@ -53,7 +53,7 @@ namespace ElbeVel.Web.Extensions.UI
 			}
 			else
 			{
-				w.Write(" <a href=\"{0}\" class=\"prev\">Prev</a> ", HttpUtility.HtmlAttributeEncode(QueryLink("pagenum", pageIndex - 1)));
+				w.Write(" <a href=\"{0}\" class=\"prev\">Prev</a> ", HttpUtility.HtmlAttributeEncode(QueryLink(Keys.PageIndex, pageIndex - 1)));
 			}
 
 			w.Write(string.Format(" Page {0} of {1} ", pageIndex + 1, numPages));
@@ -64,7 +64,7 @@ namespace ElbeVel.Web.Extensions.UI
 			}
 			else
 			{
-				w.Write(" <a href=\"{0}\" class=\"next\">Next</a> ", HttpUtility.HtmlAttributeEncode(QueryLink("pagenum", pageIndex + 1)));
+				w.Write(" <a href=\"{0}\" class=\"next\">Next</a> ", HttpUtility.HtmlAttributeEncode(QueryLink(Keys.PageIndex, pageIndex + 1)));
 			}
 
 			w.Write(" </div> ");
