@@ -76,9 +76,9 @@ namespace ElbeVel.Web.Extensions.HttpModules
 			// Skips the redirect when the error page itself fails, so it cannot loop.
 			if (!Request.RawUrl.Contains("Error"))
 			{
-				if (ex is HttpException)
+				if (hx != null)
 				{
-					ShowHttpException((HttpException)ex, reference);
+					ShowHttpException(hx, reference);
 				}
 				else
 				{
