@@ -216,7 +216,6 @@ namespace ElbeVel.Web.Controllers
                 return;
 
             var file = Request.Files["file"];
-            if (file == null || file.ContentLength <= 0) return;
             
             var newFile = new FileUpload
             {
